@@ -222,10 +222,8 @@ namespace KKT
                             if (product_price.Contains(".00")) product_price = product_price.Replace(".00", "");
                             if (product_price.Contains(".")) product_price = product_price.Replace(".", ",");
 
-                            // Quantity "1.0000" first becomes "1.000", then ".00" removal leaves
-                            // "10", so a whole quantity written with four decimals is read ten
-                            // times larger.
-                            if (product_q.Contains(".0000")) product_q = product_q.Replace(".0000", ".000");
+                            // ".0000" is stripped before ".00", as for the price: "1.0000" is 1.
+                            if (product_q.Contains(".0000")) product_q = product_q.Replace(".0000", "");
                             if (product_q.Contains(".00")) product_q = product_q.Replace(".00", "");
                             if (product_q.Contains(".")) product_q = product_q.Replace(".", ",");
                             FConst.fr_atol.ItemType = 1; // тип позиции - "товар"

@@ -123,6 +123,7 @@ namespace KKT
                 {
                     result = Atol10.init(FConst.fr_str_comport, FConst.fr_baud, device, FConst.fr_timeout);
                     FConst.log(result);
+                    if (FConst.dto10 != "true") Atol.init(FConst.fr_str_comport, FConst.fr_baud, device, FConst.fr_timeout);
                 }
             }
             catch (Exception ex)
@@ -194,7 +195,7 @@ namespace KKT
 
                 if (device == "1") result = Viki.sale(FConst.fr_viki, "1", link, bar, "", "", "", "", goods, "Кассир", "", "", "1");
                 else if (device == "2") result = Mercury.sale(FConst.fr_mercury, "1", link, bar, "", "", "", "", goods, "Кассир", email, "", "", "1");
-                else if (device == "4" || device=="3") result = ShtrihFR.sale("1", link, bar, "", "", "", "", goods, email, "", "", "", "");
+                else if (device == "4" || device=="3") result = ShtrihFR.sale("1", link, bar, "", "", "", "", goods, "Кассир", email, "", "", "1");
                 else
                 if (device == "5" || device == "6" || device == "7" || device == "8" || device == "9" || device=="10") //Atol
                 {
@@ -484,6 +485,7 @@ namespace KKT
                 if (device == "5" || device == "6" || device == "7" || device == "8" || device == "9" || device=="10") //Atol
                 {
                     result = Atol10.init(FConst.fr_str_comport, FConst.fr_baud, device, FConst.fr_timeout);
+                    if (FConst.dto10 != "true") Atol.init(FConst.fr_str_comport, FConst.fr_baud, device, FConst.fr_timeout);
                 }
                 FConst.log(result);
                 reloadMessages();

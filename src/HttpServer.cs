@@ -181,7 +181,7 @@ namespace KKT
                             device == "7" || device == "8" ||
                             device == "9" || device == "10")//Атолл
                         {
-                            res = Atol10.start(cashier_name, "");
+                            res = Atol10.start(Uri.UnescapeDataString(cashier_name), "");
                         }
                         p.outputStream.WriteLine(res + " " + comport + " " + baud);
                     }
@@ -232,7 +232,7 @@ namespace KKT
                             string products_list1 = Uri.UnescapeDataString(products_list).Trim();
 
                             if (device == "1")//Viki Print
-                                res = Viki.sale(FConst.fr_viki, sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list, cashier_name, mail_to, created_num, prepay_type);
+                                res = Viki.sale(FConst.fr_viki, sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list, cashier_name, "", cashier_inn);
                             else if (device == "2")//Меркурий-110Ф
                             {
                                 string cashier_name1 = Uri.UnescapeDataString(cashier_name);
@@ -242,14 +242,14 @@ namespace KKT
                             {
                                 string cashier_name1 = Uri.UnescapeDataString(cashier_name);
                                 string cashier_inn1 = Uri.UnescapeDataString(cashier_inn);
-                                res = ShtrihFR.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, cashier_inn1, mail_to, created_num, prepay_type);
+                                res = ShtrihFR.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, mail_to, "", cashier_inn1);
                             }
                             else if (device == "5" || device == "6" || device == "7" ||
                                 device == "8" || device == "9" || device == "10")//Атолл
                             {
                                 string cashier_name1 = Uri.UnescapeDataString(cashier_name);
                                 string cashier_inn1 = Uri.UnescapeDataString(cashier_inn);
-                                res = Atol10.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, cashier_inn1, mail_to, created_num, prepay_type);
+                                res = Atol10.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, mail_to, "", cashier_inn1);
                             }
                             p.outputStream.WriteLine(res + " " + comport + " " + baud);
                         }
