@@ -22,16 +22,9 @@ namespace KKT.Tests
 
             Assert.Equal("Ошибок нет Ошибок нет" + Kkt.Tail, Kkt.Get(Kkt.Print("150.50", Kkt.Products)));
             string tape = Kkt.Tape;
-            Assert.Contains("КАССОВЫЙ ЧЕК. ПРИХОД", tape);
-            Assert.DoesNotContain("ВОЗВРАТ", tape);
-            Assert.Contains("ЭЛ. АДР. ПОКУПАТЕЛЯ: buyer@mail.example", tape);
+            Kkt.AssertReceipt(tape);
             Assert.Contains("КАССИР: Иванов", tape);
-            Assert.Contains("ИНН КАССИРА: 500100732259", tape);
-            Assert.Contains("Молоко", tape);
-            Assert.Contains("2 x 25.25 = 50.50", tape);
-            Assert.Contains("ИТОГ 150.50", tape);
             Assert.Contains("ИНН: 7701234567   КПП: 770101001", tape);
-            Assert.Contains("[QR] " + Kkt.Url, tape);
             Assert.Contains(Kkt.Url.Substring(32, 32), tape);
             Assert.Contains(Kkt.Hash.Substring(96, 32), tape);
             Assert.Contains("отрез", tape);

@@ -75,6 +75,22 @@ namespace KKT.Tests
                 + Uri.EscapeDataString("Иванов") + ";500100732259;buyer@mail.example;;";
         }
 
+        /// <summary>
+        /// The receipt of Print("150.50", Products) on the tape: a sale, the e-mail as the
+        /// customer's, the INN as the cashier's, the quantity "2.0000" as 2, and the QR slip.
+        /// </summary>
+        public static void AssertReceipt(string tape)
+        {
+            Assert.Contains("КАССОВЫЙ ЧЕК. ПРИХОД", tape);
+            Assert.DoesNotContain("ВОЗВРАТ", tape);
+            Assert.Contains("ЭЛ. АДР. ПОКУПАТЕЛЯ: buyer@mail.example", tape);
+            Assert.Contains("ИНН КАССИРА: 500100732259", tape);
+            Assert.Contains("Молоко", tape);
+            Assert.Contains("2 x 25.25 = 50.50", tape);
+            Assert.Contains("ИТОГ 150.50", tape);
+            Assert.Contains("[QR] " + Url, tape);
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
