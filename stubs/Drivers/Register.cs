@@ -101,8 +101,11 @@ namespace Stubs
             if (z && !Shift) return "Смена закрыта";
             Print(z ? "Z-ОТЧЕТ" : "X-ОТЧЕТ");
             Print("ПРОДАЖИ ЗА СМЕНУ " + Money(ShiftSales));
-            if (z) Print("СМЕНА ЗАКРЫТА");
-            Shift = Shift && !z;
+            if (z)
+            {
+                Print("СМЕНА ЗАКРЫТА");
+                Shift = false;
+            }
             return null;
         }
 
