@@ -35,8 +35,9 @@ namespace KKT.Tests
                 window.Get<TextBox>("txtPort").Text = "COM7";
                 window.Get<TextBox>("txtBaud").Text = "19200";
                 window.Get<ComboBox>("devices").SelectedIndex = 3;
-                Settings.Default.Reload();
-                Assert.Equal("COM7 19200 4", Settings.Default.com_port + " " + Settings.Default.baud + " " + Settings.Default.device);
+                Settings next = new Settings();
+                Assert.Equal("COM7 19200 4", next.com_port + " " + next.baud + " " + next.device);
+                Assert.Equal(Settings.Default.http_port + " true", next.http_port + " " + next.dto10);
 
                 Assert.Equal("Ошибок нет", window.Click("btnInit"));
                 Assert.Equal(7, FConst.fr_shtrihfr.ComNumber);

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -28,14 +27,6 @@ namespace KKT.Tests
 
         static StringWriter tape = new StringWriter();
         static int port;
-
-        static Kkt()
-        {
-            // Mono's settings provider reads the test host's config, which has no defaults: each
-            // setting is read once, or Save() writes the unread ones blank.
-            foreach (SettingsProperty property in Settings.Default.Properties)
-                Settings.Default[property.Name].ToString();
-        }
 
         /// <summary>
         /// Chooses the device and the port as the window does.
