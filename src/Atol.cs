@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Reflection;
 using FprnM1C;
 using System.Runtime.InteropServices;
@@ -49,10 +50,11 @@ namespace KKT
 
         /// <summary>
         /// Creates the COM object by CLSID so the driver is bound at run time, then configures and
-        /// enables it. Calling again replaces the previous instance without disabling it.
+        /// enables it. Calling again disables the previous instance first, so it lets the port go.
         /// </summary>
         public static void init(string comport,int baud, string device,int timeout)
         {
+            if (FConst.fr_atol != null) FConst.fr_atol.DeviceEnabled = false;
             Type mType = Type.GetTypeFromCLSID(new Guid("D2E5F71A-3DC8-4657-A093-D535A8021090"));
             FConst.fr_atol = (FprnM8)Activator.CreateInstance(mType);
             init2(comport, baud, device, timeout);
@@ -195,12 +197,12 @@ namespace KKT
                 else
                 {
                     String tmp_sum = ssum;
-                    // Strips ".0000" or ".00" then turns the remaining point into a comma, e.g.
-                    // "150.50" becomes "150,50". Double.Parse is culture dependent, so this only
-                    // parses under a comma-decimal locale.
+                    // Strips ".0000" or ".00" then turns the remaining point into the culture's
+                    // decimal separator, e.g. "150.50" becomes "150,50" under a comma-decimal
+                    // locale, which Double.Parse reads in that culture.
                     if (tmp_sum.Contains(".0000")) tmp_sum = tmp_sum.Replace(".0000", "");
                     if (tmp_sum.Contains(".00")) tmp_sum = tmp_sum.Replace(".00", "");
-                    if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", ",");
+                    if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                     int questions_total = 0;
                     string tmp_priduct_name = "";
 
@@ -220,12 +222,12 @@ namespace KKT
                             tmp_priduct_name = product_q;
                             if (product_price.Contains(".0000")) product_price = product_price.Replace(".0000", "");
                             if (product_price.Contains(".00")) product_price = product_price.Replace(".00", "");
-                            if (product_price.Contains(".")) product_price = product_price.Replace(".", ",");
+                            if (product_price.Contains(".")) product_price = product_price.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
-                            // ".0000" is stripped before ".00", as for the price: "1.0000" is 1.
+                            // Trailing zero decimals are stripped: "1.0000" and "1.000" are 1, "0.500" is 0.5.
                             if (product_q.Contains(".0000")) product_q = product_q.Replace(".0000", "");
-                            if (product_q.Contains(".00")) product_q = product_q.Replace(".00", "");
-                            if (product_q.Contains(".")) product_q = product_q.Replace(".", ",");
+                            if (product_q.Contains(".")) product_q = product_q.TrimEnd('0').TrimEnd('.');
+                            if (product_q.Contains(".")) product_q = product_q.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                             FConst.fr_atol.ItemType = 1; // тип позиции - "товар"
                             FConst.fr_atol.PaymentMode = 4; // 4 - полный расчет
                             FConst.fr_atol.TaxTypeNumber = 4; // 4 - ОСНО, АТОЛ 1-6 - основной

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Atol.Drivers10.Fptr;
@@ -17,7 +18,7 @@ namespace KKT
         }
         /// <summary>
         /// Requests the short status (data type 0). Returns false if the link is closed or
-        /// queryData returns 2; any other code, including negative ones, counts as connected.
+        /// queryData fails with a negative code.
         /// </summary>
         public static bool check_conn()
         {
@@ -25,7 +26,7 @@ namespace KKT
             {
                 FConst.fr_atol10.setParam(65587, 0);//LIBFPTR_PARAM_DATA_TYPE
                 int lok = FConst.fr_atol10.queryData();
-                if (lok == 2) { 
+                if (lok < 0) { 
                     return false; 
                 }
                 return true;
@@ -134,11 +135,11 @@ namespace KKT
             if (FConst.fr_atol10.openReceipt() < 0) { return "Ошибка openReceipt: " + FConst.fr_atol10.errorDescription(); }
             // заполняем список продуктов
             String tmp_sum = ssum;
-            // Same conversion as in the older driver: "150.50" becomes "150,50" and needs a
-            // comma-decimal locale to parse.
+            // Same conversion as in the older driver: "150.50" becomes "150,50" under a
+            // comma-decimal locale.
             if (tmp_sum.Contains(".0000")) tmp_sum = tmp_sum.Replace(".0000", "");
             if (tmp_sum.Contains(".00")) tmp_sum = tmp_sum.Replace(".00", "");
-            if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", ",");
+            if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
             int questions_total = 0;
             string tmp_priduct_name = "";
             if (products_list != "")
@@ -154,12 +155,12 @@ namespace KKT
                     tmp_priduct_name = product_q;
                     if (product_price.Contains(".0000")) product_price = product_price.Replace(".0000", "");
                     if (product_price.Contains(".00")) product_price = product_price.Replace(".00", "");
-                    if (product_price.Contains(".")) product_price = product_price.Replace(".", ",");
+                    if (product_price.Contains(".")) product_price = product_price.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
-                    // ".0000" is stripped before ".00", as for the price: "1.0000" is 1.
+                    // Trailing zero decimals are stripped: "1.0000" and "1.000" are 1, "0.500" is 0.5.
                     if (product_q.Contains(".0000")) product_q = product_q.Replace(".0000", "");
-                    if (product_q.Contains(".00")) product_q = product_q.Replace(".00", "");
-                    if (product_q.Contains(".")) product_q = product_q.Replace(".", ",");
+                    if (product_q.Contains(".")) product_q = product_q.TrimEnd('0').TrimEnd('.');
+                    if (product_q.Contains(".")) product_q = product_q.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
                     FConst.fr_atol10.setParam(65631, firma_name); // название позиции (LIBFPTR_PARAM_COMMODITY_NAME)
                     FConst.fr_atol10.setParam(65632, Double.Parse(product_price)); // цена с учетом всех скидок и наценок за единицу товара (LIBFPTR_PARAM_PRICE)

@@ -29,7 +29,8 @@ namespace KKT
         {
             try
             {
-                listener = new TcpListener(port);
+                // Only this machine's cash application may call it: the server takes no password.
+                listener = new TcpListener(IPAddress.Loopback, port);
                 listener.Start();
                 while (is_active)
                 {
@@ -50,7 +51,7 @@ namespace KKT
             }
             catch (Exception ex)
             {
-
+                FConst.log("http server error: " + ex.Message);
             }
         }
         ~HttpServer()
@@ -106,6 +107,7 @@ namespace KKT
                 FConst.log("handle get command");
                 if (p.http_url.Contains("/kkt/unload"))
                 {
+                    p.writeSuccess("text/html");
                     p.outputStream.WriteLine("OK");
                 }
                 else if (p.http_url.Contains("/kkt/init"))
@@ -404,6 +406,7 @@ namespace KKT
                     "\tbaud: " + baud + "\r\n" +
                     "\tdevice: " + device + "\r\n" +
                     "\tproducts_list: " + products_list);
+                p.outputStream.WriteLine("Error: " + WebUtility.HtmlEncode(ex.Message));
             }
         }
 

@@ -87,16 +87,16 @@ namespace KKT
             
             string ans = "";
 
-            // A whole total such as "150.00" is cut to "150", and the XML appends ".00" again,
-            // giving "150.00".
+            // A whole total such as "150.00" is cut to "150" and gets ".00" again, giving
+            // "150.00"; one with kopecks such as "150.50" keeps its point, as the XML takes it.
             string summ1 = ssum;
             if (ssum.Contains(".00"))
             {
                 summ1 = ssum.Replace(".00", "");
             }
-            else if (ssum.Contains("."))
+            if (!summ1.Contains("."))
             {
-                summ1 = ssum.Replace(".", ",");
+                summ1 = summ1 + ".00";
             }
 
             string xml = "";
@@ -112,36 +112,36 @@ namespace KKT
 
                     string ssnm = eacharr[0];
 
-                    // ".0000" is stripped before ".00" because the order matters. Stripping ".00"
-                    // first would turn "2.0000" into "200" instead of "2".
+                    // Trailing zero decimals are stripped: "2.0000" and "2.000" are 2, "0.500" is
+                    // 0.5, a weighed quantity that the XML takes with its point.
                     string scount2 = eacharr[2];
                     if (scount2.Contains(".0000"))
                         scount2 = scount2.Replace(".0000", "");
-                    if (scount2.Contains(".00"))
-                        scount2 = scount2.Replace(".00", "");
-                    // If the quantity still isn't a whole number, int.Parse throws and the
-                    // position keeps quantity 1. The failure is only logged.
-                    int count2 = 1;
+                    if (scount2.Contains("."))
+                        scount2 = scount2.TrimEnd('0').TrimEnd('.');
+                    // If the quantity isn't a number, the position keeps quantity 1. The failure
+                    // is only logged.
+                    decimal count2 = 1;
                     try
                     {
-                        count2 = int.Parse(scount2);
+                        count2 = decimal.Parse(scount2, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
                         System.IO.File.AppendAllText(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt",
-                        DateTime.Now.ToString() + " Mercury exception on int.Parse: " + scount2 + "\r\n");
+                        DateTime.Now.ToString() + " Mercury exception on decimal.Parse: " + scount2 + "\r\n");
                     }
 
-                    // The price gets the same ordered suffix stripping, and any remaining decimal
-                    // point becomes a comma.
+                    // The price gets the same ordered suffix stripping as the total; a whole price
+                    // gets ".00" again and one with kopecks keeps its point.
                     string sprice2 = eacharr[1];
                     if (sprice2.Contains(".0000"))
                         sprice2 = sprice2.Replace(".0000", "");
                     if (sprice2.Contains(".00"))
                         sprice2 = sprice2.Replace(".00", "");
-                    if (sprice2.Contains("."))
-                        sprice2 = sprice2.Replace(".", ",");
+                    if (!sprice2.Contains("."))
+                        sprice2 = sprice2 + ".00";
 
                     // The name is cut to 48 characters and escaped because it goes inside an XML
                     // attribute. "&" is escaped before "<" and ">" so their entities aren't
@@ -155,8 +155,8 @@ namespace KKT
                     text = text.Replace(">", "&gt;");
 
 
-                    // Every position is sent with Tax "none", and ".00" is appended to the price.
-                    products = products + "<FiscalString Name=\"" + text + "\" Quantity=\"" + count2 + "\" Price=\"" + sprice2 + ".00\" Tax=\"none\" />";
+                    // Every position is sent with Tax "none".
+                    products = products + "<FiscalString Name=\"" + text + "\" Quantity=\"" + count2.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Price=\"" + sprice2 + "\" Tax=\"none\" />";
                 }
             }
 
@@ -167,7 +167,7 @@ namespace KKT
             "  <Positions>" + 
                 "    " + products + 
                 "  </Positions>" + 
-                "  <Payments Cash=\"" + summ1 + ".00\" CashLessType1=\"0\" />" + 
+                "  <Payments Cash=\"" + summ1 + "\" CashLessType1=\"0\" />" + 
                 "</CheckPackage>";
 
             System.IO.File.AppendAllText(

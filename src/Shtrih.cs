@@ -1,5 +1,6 @@
 using DrvFRLib;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -69,7 +70,7 @@ namespace KKT
             // ".0000" is stripped before ".00": "2.0000" becomes "2", not "200".
             if (summ1.Contains(".0000")) summ1 = summ1.Replace(".0000", "");
             if (summ1.Contains(".00")) summ1 = summ1.Replace(".00", "");
-            if (summ1.Contains(".")) summ1 = summ1.Replace(".", ",");
+            if (summ1.Contains(".")) summ1 = summ1.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
             if (products_list != "")
             {
@@ -87,18 +88,20 @@ namespace KKT
                     if (scount.Contains(".00"))
                         scount = scount.Replace(".00", "");
                     if (scount.Contains("."))                    
-                        scount = scount.Replace(".", ",");
+                        scount = scount.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
+                    // sprice holds the quantity, the third field. Trailing zero decimals are
+                    // stripped: "1.000" is 1, "0.500" is 0.5.
                     string sprice = eacharr[2];
                     if (sprice.Contains(".0000"))
                         sprice = sprice.Replace(".0000", "");
-                    if (sprice.Contains(".00"))
-                        sprice = sprice.Replace(".00", "");
+                    if (sprice.Contains("."))
+                        sprice = sprice.TrimEnd('0').TrimEnd('.');
                     if (sprice.Contains("."))                    
-                        sprice = sprice.Replace(".", ",");
+                        sprice = sprice.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
                     fr.Price = Decimal.Parse(scount);
-                    fr.Quantity = int.Parse(sprice);
+                    fr.Quantity = Double.Parse(sprice);
                     fr.Department = 4;
 
                     // Round-tripping through windows-1251 replaces characters that code page can't
@@ -171,7 +174,7 @@ namespace KKT
                 fr.PrintString();
                 fr.WaitForPrinting();
 
-                fr.StringForPrinting = FConst.padd_right("Касса: " + kassa, 21) + FConst.padd_left("Смена: " + shift_number, 10);
+                fr.StringForPrinting = FConst.padd_right("Касса: " + kassa, 21) + FConst.padd_left("Смена: " + shift_number, 21);
                 fr.PrintString();
                 fr.WaitForPrinting();
 

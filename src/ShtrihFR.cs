@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Configuration;
+using System.Globalization;
 
 namespace KKT
 {
@@ -125,11 +126,11 @@ namespace KKT
             string result = "";
             string result_pdf = "";
 
-            // The total is turned into a comma-decimal string for parsing under the machine's
-            // culture, e.g. "150.00" becomes "150" and "150.50" becomes "150,50".
+            // The total is turned into a string with the machine culture's decimal separator for
+            // parsing, e.g. "150.00" becomes "150" and "150.50" becomes "150,50" under a comma.
             string subtotal = ssum;
             if (ssum.Contains(".00")) subtotal = ssum.Replace(".00", "");
-            else if (ssum.Contains(".")) subtotal = ssum.Replace(".", ",");
+            else if (ssum.Contains(".")) subtotal = ssum.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
             // A missing or empty cutname setting counts as 0; a value that is not a number throws
             // here, before any item is sent.
@@ -159,12 +160,13 @@ namespace KKT
                     // leave "00" behind, e.g. "12.0000" would become "1200".
                     if (price.Contains(".0000")) price = price.Replace(".0000", "");
                     if (price.Contains(".00")) price = price.Replace(".00", "");
-                    if (price.Contains(".")) price = price.Replace(".", ",");
+                    if (price.Contains(".")) price = price.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                     // A blank price prints as 666 rather than failing the parse.
                     if (price == "") price = "666";
+                    // Trailing zero decimals are stripped: "1.0000" and "1.000" are 1, "0.500" is 0.5.
                     if (quantity.Contains(".0000")) quantity = quantity.Replace(".0000", "");
-                    if (quantity.Contains(".00")) quantity = quantity.Replace(".00", "");
-                    if (quantity.Contains(".")) quantity = quantity.Replace(".", ",");
+                    if (quantity.Contains(".")) quantity = quantity.TrimEnd('0').TrimEnd('.');
+                    if (quantity.Contains(".")) quantity = quantity.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                     if (quantity == "") quantity = "1";
 
                     FConst.fr_shtrihfr.Price = Decimal.Parse(price); 

@@ -99,46 +99,57 @@ namespace KKT
             string hex = xor.ToString("X2");
             w[23] = hex[0];
             w[24] = hex[1];
-            serialPort1.Write(w, 0, w.Length);
-            char[] rchar = new char[1];
-            int cnt_chars2 = 0;
-            string s = "";
-            // Reads until ETX, then takes exactly two more characters (the reply's checksum). It
-            // gives up after 101 characters if no ETX arrives. The checksum of the reply is not
-            // verified.
-            while (true)
+            // A printer that doesn't answer, or answers too short, throws below: the port is
+            // closed first, so the next init can open the same COM name again.
+            try
             {
-                serialPort1.Read(rchar, 0, 1);
-                if (rchar[0] == Convert.ToChar(0x03))
+                serialPort1.Write(w, 0, w.Length);
+                char[] rchar = new char[1];
+                int cnt_chars2 = 0;
+                string s = "";
+                // Reads until ETX, then takes exactly two more characters (the reply's checksum).
+                // It gives up after 101 characters if no ETX arrives. The checksum of the reply is
+                // not verified.
+                while (true)
                 {
-                    s += rchar[0].ToString(); serialPort1.Read(rchar, 0, 1); s += rchar[0].ToString(); serialPort1.Read(rchar, 0, 1); s += rchar[0].ToString();
-                    break;
+                    serialPort1.Read(rchar, 0, 1);
+                    if (rchar[0] == Convert.ToChar(0x03))
+                    {
+                        s += rchar[0].ToString(); serialPort1.Read(rchar, 0, 1); s += rchar[0].ToString(); serialPort1.Read(rchar, 0, 1); s += rchar[0].ToString();
+                        break;
+                    }
+                    s += rchar[0].ToString();
+                    cnt_chars2++;
+                    if (cnt_chars2 > 100)
+                    {
+                        break;
+                    }
                 }
-                s += rchar[0].ToString();
-                cnt_chars2++;
-                if (cnt_chars2 > 100)
-                {
-                    break;
-                }
+                FConst.log(s);
+
+                string err_conn = "";
+                // The two characters at offset 4 of the reply are taken as the error code. A
+                // reply shorter than six characters makes Substring throw
+                // ArgumentOutOfRangeException.
+                if (s.Substring(4, 2) == "00") err_conn = "Ошибок нет";
+                else if (s.Substring(4, 2) == "01") err_conn = "Функция невыполнима в данном режиме";
+                else if (s.Substring(4, 2) == "02") err_conn = "Неверный номер функции";
+                else if (s.Substring(4, 2) == "03") err_conn = "Некорректный формат команды";
+                else if (s.Substring(4, 2) == "05") err_conn = "Таймаут при передаче информации";
+                else if (s.Substring(4, 2) == "07") err_conn = "Ошибка контрольной суммы, сообщите разработчику";
+                else if (s.Substring(4, 2) == "09") err_conn = "Принтер не готов";
+                else if (s.Substring(4, 2) == "08") err_conn = "Конец бумаги";
+                else if (s.Substring(4, 2) == "0A") err_conn = "Смена больше 24 часов";
+                else if (s.Substring(4, 2) == "0B") err_conn = "Разница во времени больше 8 минут";
+                else err_conn = "Ошибка " + s.Substring(4, 2) + " сообщите разработчику";
+
+                FConst.log(s);
             }
-            FConst.log(s);
-
-            string err_conn = "";
-            // The two characters at offset 4 of the reply are taken as the error code. A reply
-            // shorter than six characters makes Substring throw ArgumentOutOfRangeException.
-            if (s.Substring(4, 2) == "00") err_conn = "Ошибок нет";
-            else if (s.Substring(4, 2) == "01") err_conn = "Функция невыполнима в данном режиме";
-            else if (s.Substring(4, 2) == "02") err_conn = "Неверный номер функции";
-            else if (s.Substring(4, 2) == "03") err_conn = "Некорректный формат команды";
-            else if (s.Substring(4, 2) == "05") err_conn = "Таймаут при передаче информации";
-            else if (s.Substring(4, 2) == "07") err_conn = "Ошибка контрольной суммы, сообщите разработчику";
-            else if (s.Substring(4, 2) == "09") err_conn = "Принтер не готов";
-            else if (s.Substring(4, 2) == "08") err_conn = "Конец бумаги";
-            else if (s.Substring(4, 2) == "0A") err_conn = "Смена больше 24 часов";
-            else if (s.Substring(4, 2) == "0B") err_conn = "Разница во времени больше 8 минут";
-            else err_conn = "Ошибка " + s.Substring(4, 2) + " сообщите разработчику";
-
-            FConst.log(s);
+            catch (Exception)
+            {
+                serialPort1.Close();
+                throw;
+            }
             // The port is returned open. The caller owns it and must pass it to the other methods.
             return serialPort1;
         }
@@ -353,11 +364,12 @@ namespace KKT
                     string Price = prods[1];//BV "656,0"
                     // Strips trailing zero decimals. For example, "65.6000" loses ".0000" and
                     // stays "65.6", while "2.00" becomes "2". The ".0000" check must come first,
-                    // or "1.0000" would turn into "100".
+                    // or "1.0000" would turn into "100". The quantity loses every trailing zero:
+                    // "1.000" is "1" and "0.500" is "0.5".
                     if (Price.Contains(".0000")) Price = Price.Replace(".0000", "");
                     if (Price.Contains(".00")) Price = Price.Replace(".00", "");
                     if (Summ.Contains(".0000")) Summ = Summ.Replace(".0000", "");
-                    if (Summ.Contains(".00")) Summ = Summ.Replace(".00", "");
+                    if (Summ.Contains(".")) Summ = Summ.TrimEnd('0').TrimEnd('.');
 
                     source = new byte[0];
                     // The item name is URL-unescaped and sent in code page 866, the same way as
@@ -372,13 +384,11 @@ namespace KKT
                     w[cnt] = (byte)28;
                     cnt++;
                     int dlina = Summ.ToString().Length;
-                    // Writes Summ character by character as 48 plus the digit, which is the ASCII
-                    // digit itself. Every character left after the replacements must be 0–9, or
-                    // Convert.ToByte throws FormatException.
+                    // Writes Summ character by character as ASCII, the decimal point of a weighed
+                    // quantity included, as the price below.
                     for (int i = 0; i < dlina; i++)
                     {
-                        string one = Summ[i].ToString();
-                        w[cnt] = (byte)(((byte)48) + Convert.ToByte(one));
+                        w[cnt] = (byte)Summ[i];
                         cnt++;
                     }
                     w[cnt] = (byte)28;

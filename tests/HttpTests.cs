@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Threading;
 using Xunit;
 
@@ -36,9 +37,12 @@ namespace KKT.Tests
         public void Unreadable_request_is_logged_and_closed()
         {
             int port = Kkt.FreePort();
-            new Thread(new MyHttpServer(port).listen) { IsBackground = true }.Start();
+            MyHttpServer server = new MyHttpServer(port);
+            new Thread(server.listen) { IsBackground = true }.Start();
             Assert.Equal("", Kkt.Send(port, "nonsense\r\n\r\n"));
             Assert.Contains("http request error: invalid http request line", Kkt.Log);
+            // The server takes no password: only this machine can reach it.
+            Assert.Equal(IPAddress.Loopback, ((IPEndPoint)server.Listener.LocalEndpoint).Address);
         }
 
         class PostServer : MyHttpServer

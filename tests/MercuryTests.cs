@@ -28,20 +28,21 @@ namespace KKT.Tests
             Assert.Equal("Смена открыта", Kkt.Get("/kkt/status"));
             Assert.Equal("Смена уже открыта" + Kkt.Tail, Kkt.Get("/kkt/start;1;Иванов"));
 
-            string products = System.Uri.EscapeDataString("Молоко") + "::25.00::2.0000||Bread::100.00::1";
-            Assert.Equal("Ошибок нет Ошибок нет" + Kkt.Tail, Kkt.Get(Kkt.Print("150.00", products)));
+            Assert.Equal("Ошибок нет Ошибок нет" + Kkt.Tail, Kkt.Get(Kkt.Print("150.50", Kkt.Products)));
             string tape = Kkt.Tape;
             Assert.Contains("КАССИР: Иванов", tape);
             Assert.Contains("Молоко", tape);
-            Assert.Contains("2 x 25.00 = 50.00", tape);
-            Assert.Contains("ИТОГ 150.00", tape);
+            Assert.Contains("2 x 25.25 = 50.50", tape);
+            Assert.Contains("1 x 50.00 = 50.00", tape);
+            Assert.Contains("0.5 x 100.00 = 50.00", tape);
+            Assert.Contains("ИТОГ 150.50", tape);
             Assert.Contains("ИНН: 7701234567          КПП: 770101001", tape);
             Assert.Contains("Касса: 2     Смена: 1", tape);
             Assert.Contains("[QR] " + Kkt.Url, tape);
             Assert.Contains(Kkt.Hash, tape);
 
             Assert.Equal("Ошибок нет" + Kkt.Tail, Kkt.Get("/kkt/xreport;1"));
-            Assert.Contains("ПРОДАЖИ ЗА СМЕНУ 150.00", Kkt.Tape);
+            Assert.Contains("ПРОДАЖИ ЗА СМЕНУ 150.50", Kkt.Tape);
             Assert.Equal("Ошибок нет" + Kkt.Tail, Kkt.Get("/kkt/cancel;1"));
             Assert.Equal("Ошибок нет" + Kkt.Tail, Kkt.Get("/kkt/continue;1"));
             Assert.Equal("Ошибок нет" + Kkt.Tail, Kkt.Get("/kkt/zreport;1"));

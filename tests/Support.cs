@@ -23,7 +23,8 @@ namespace KKT.Tests
         public const string NoLink = "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
         public const string Url = "http://check.example/?id=0123456789abcdef0123456789abcdef&dt=1412261200&cn=000000000000000001234";
         public static readonly string Hash = string.Concat(Enumerable.Repeat("0123456789ABCDEF", 8));
-        public static readonly string Products = Uri.EscapeDataString("Молоко") + "::25.25::2.0000||Bread::100.00::1";
+        public static readonly string Products = Uri.EscapeDataString("Молоко") + "::25.25::2.0000||Bread::50.00::1.000||"
+            + Uri.EscapeDataString("Сыр") + "::100.00::0.500";
 
         static StringWriter tape = new StringWriter();
         static int port;
@@ -68,7 +69,8 @@ namespace KKT.Tests
 
         /// <summary>
         /// The receipt of Print("150.50", Products) on the tape: a sale, the e-mail as the
-        /// customer's, the INN as the cashier's, the quantity "2.0000" as 2, and the QR slip.
+        /// customer's, the INN as the cashier's, the quantities "2.0000" as 2, "1.000" as 1 and
+        /// "0.500" as 0.5, and the QR slip.
         /// </summary>
         public static void AssertReceipt(string tape)
         {
@@ -78,6 +80,8 @@ namespace KKT.Tests
             Assert.Contains("ИНН КАССИРА: 500100732259", tape);
             Assert.Contains("Молоко", tape);
             Assert.Contains("2 x 25.25 = 50.50", tape);
+            Assert.Contains("1 x 50.00 = 50.00", tape);
+            Assert.Contains("0.5 x 100.00 = 50.00", tape);
             Assert.Contains("ИТОГ 150.50", tape);
             Assert.Contains("[QR] " + Url, tape);
         }

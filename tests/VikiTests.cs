@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using Xunit;
@@ -30,7 +31,8 @@ namespace KKT.Tests
                 Assert.Contains("КАССИР: Иванов", tape);
                 Assert.Contains("Молоко", tape);
                 Assert.Contains("2 x 25.25 = 50.50", tape);
-                Assert.Contains("1 x 100.00 = 100.00", tape);
+                Assert.Contains("1 x 50.00 = 50.00", tape);
+                Assert.Contains("0.5 x 100.00 = 50.00", tape);
                 Assert.Contains("ИТОГ 150.50", tape);
                 Assert.Contains("СЕРВИСНЫЙ ДОКУМЕНТ", tape);
                 Assert.Contains("[QR] " + Kkt.Url, tape);
@@ -77,6 +79,24 @@ namespace KKT.Tests
                 Assert.Equal("не была вызвана функция Начало работы ", Viki.status(port));
                 Assert.Equal(NotInThisMode, Viki.xreport(port));
             }
+        }
+
+        /// <summary>
+        /// A printer that answers the start of work too short: init fails and lets the port go.
+        /// </summary>
+        [Fact]
+        public void Init_that_fails_closes_the_port()
+        {
+            string reply = Path.GetTempFileName();
+            File.WriteAllText(reply, "\u0002\u000300");
+            using (Line peer = new Line("SYSTEM:head -c 25 >/dev/null; cat " + reply + "; sleep 30"))
+            {
+                Assert.Throws<System.ArgumentOutOfRangeException>(() => Viki.init(peer.Port, 9600));
+                Process find = Process.Start(new ProcessStartInfo("sh", "-c 'find /proc/" + Process.GetCurrentProcess().Id
+                    + "/fd -lname $(readlink -f " + peer.Port + ")'") { UseShellExecute = false, RedirectStandardOutput = true });
+                Assert.Equal("", find.StandardOutput.ReadToEnd());
+            }
+            File.Delete(reply);
         }
 
         /// <summary>
