@@ -31,11 +31,7 @@ namespace KKT.Tests
             Assert.Equal("Ошибок нет Ошибок нет" + Kkt.Tail, Kkt.Get(Kkt.Print("150.50", Kkt.Products)));
             string tape = Kkt.Tape;
             Assert.Contains("КАССИР: Иванов", tape);
-            Assert.Contains("Молоко", tape);
-            Assert.Contains("2 x 25.25 = 50.50", tape);
-            Assert.Contains("1 x 50.00 = 50.00", tape);
-            Assert.Contains("0.5 x 100.00 = 50.00", tape);
-            Assert.Contains("ИТОГ 150.50", tape);
+            Kkt.AssertItems(tape);
             Assert.Contains("ИНН: 7701234567          КПП: 770101001", tape);
             Assert.Contains("Касса: 2     Смена: 1", tape);
             Assert.Contains("[QR] " + Kkt.Url, tape);

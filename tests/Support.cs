@@ -78,12 +78,20 @@ namespace KKT.Tests
             Assert.DoesNotContain("ВОЗВРАТ", tape);
             Assert.Contains("ЭЛ. АДР. ПОКУПАТЕЛЯ: buyer@mail.example", tape);
             Assert.Contains("ИНН КАССИРА: 500100732259", tape);
+            AssertItems(tape);
+            Assert.Contains("[QR] " + Url, tape);
+        }
+
+        /// <summary>
+        /// The items of Products on the tape, each quantity read as it is meant, and their total.
+        /// </summary>
+        public static void AssertItems(string tape)
+        {
             Assert.Contains("Молоко", tape);
             Assert.Contains("2 x 25.25 = 50.50", tape);
             Assert.Contains("1 x 50.00 = 50.00", tape);
             Assert.Contains("0.5 x 100.00 = 50.00", tape);
             Assert.Contains("ИТОГ 150.50", tape);
-            Assert.Contains("[QR] " + Url, tape);
         }
 
         public static int FreePort()

@@ -29,11 +29,7 @@ namespace KKT.Tests
                 string tape = printer.Tape(Kkt.Hash.Substring(72));
                 Assert.Contains("КАССОВЫЙ ЧЕК. ПРИХОД", tape);
                 Assert.Contains("КАССИР: Иванов", tape);
-                Assert.Contains("Молоко", tape);
-                Assert.Contains("2 x 25.25 = 50.50", tape);
-                Assert.Contains("1 x 50.00 = 50.00", tape);
-                Assert.Contains("0.5 x 100.00 = 50.00", tape);
-                Assert.Contains("ИТОГ 150.50", tape);
+                Kkt.AssertItems(tape);
                 Assert.Contains("СЕРВИСНЫЙ ДОКУМЕНТ", tape);
                 Assert.Contains("[QR] " + Kkt.Url, tape);
                 Assert.Contains(Kkt.Url.Substring(0, 72) + "\n" + Kkt.Url.Substring(72) + "\n", tape);
