@@ -51,8 +51,7 @@ namespace KKT
         /// </summary>
         public static string start(DrvFRLib.DrvFR fr)
         {
-            string res = fr.ResultCodeDescription;
-            return res;
+            return fr.ResultCodeDescription;
         }
 
         /// <summary>
@@ -80,33 +79,32 @@ namespace KKT
                 {
                     string[] eacharr = each.Split(new String[] { "::" }, StringSplitOptions.None);
 
-                    string ssnm = eacharr[0];
+                    string name = eacharr[0];
 
-                    string scount = eacharr[1];
-                    if (scount.Contains(".0000"))
-                        scount = scount.Replace(".0000", "");
-                    if (scount.Contains(".00"))
-                        scount = scount.Replace(".00", "");
-                    if (scount.Contains("."))                    
-                        scount = scount.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
-
-                    // sprice holds the quantity, the third field. Trailing zero decimals are
-                    // stripped: "1.000" is 1, "0.500" is 0.5.
-                    string sprice = eacharr[2];
+                    string sprice = eacharr[1];
                     if (sprice.Contains(".0000"))
                         sprice = sprice.Replace(".0000", "");
-                    if (sprice.Contains("."))
-                        sprice = sprice.TrimEnd('0').TrimEnd('.');
+                    if (sprice.Contains(".00"))
+                        sprice = sprice.Replace(".00", "");
                     if (sprice.Contains("."))                    
                         sprice = sprice.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
-                    fr.Price = Decimal.Parse(scount);
-                    fr.Quantity = Double.Parse(sprice);
+                    // Trailing zero decimals are stripped: "1.000" is 1, "0.500" is 0.5.
+                    string scount = eacharr[2];
+                    if (scount.Contains(".0000"))
+                        scount = scount.Replace(".0000", "");
+                    if (scount.Contains("."))
+                        scount = scount.TrimEnd('0').TrimEnd('.');
+                    if (scount.Contains("."))                    
+                        scount = scount.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
+
+                    fr.Price = Decimal.Parse(sprice);
+                    fr.Quantity = Double.Parse(scount);
                     fr.Department = 4;
 
                     // Round-tripping through windows-1251 replaces characters that code page can't
                     // represent before the name is printed.
-                    byte[] s = System.Text.Encoding.UTF8.GetBytes(ssnm);
+                    byte[] s = System.Text.Encoding.UTF8.GetBytes(name);
                     byte[] c = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("windows-1251"), s);
                     string text = Encoding.GetEncoding("windows-1251").GetString(c);
 
@@ -187,7 +185,7 @@ namespace KKT
                 fr.WaitForPrinting();
 
                 // QR код
-                int ege_len = (int)Math.Truncate((double)((double)egais_url.Length + 64 - 1) / 64);
+                int ege_len = (egais_url.Length + 64 - 1) / 64;
                 // The URL is loaded into 64-character blocks from block 0. A 130-character URL
                 // fills blocks 0, 1 and 2 with 64, 64 and 2 characters.
                 string cut = "";
@@ -222,7 +220,7 @@ namespace KKT
 
                 // A text copy of the URL is wrapped at 42 characters: 100 characters print as
                 // lines of 42, 42 and 16.
-                ege_len = (int)Math.Truncate((double)((double)egais_url.Length + 42 - 1) / 42);
+                ege_len = (egais_url.Length + 42 - 1) / 42;
                 for (int i = 0; i < ege_len; i++)
                 {
                     if (egais_url.Length - i * 42 > 42)
@@ -240,7 +238,7 @@ namespace KKT
                 // The hash and the extra feed are printed only when a hash is given.
                 if (egais_hash != "")
                 {
-                    ege_len = (int)Math.Truncate((double)((double)egais_hash.Length + 42 - 1) / 42);
+                    ege_len = (egais_hash.Length + 42 - 1) / 42;
                     for (int i = 0; i < ege_len; i++)
                     {
                         if (egais_hash.Length - i * 42 > 42)
@@ -267,8 +265,7 @@ namespace KKT
             fr.Password = 30;
             fr.PrintReportWithoutCleaning();
 
-            string res = fr.ResultCodeDescription;
-            return res;
+            return fr.ResultCodeDescription;
         }
 
         public static string zreport(DrvFRLib.DrvFR fr)
