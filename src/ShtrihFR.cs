@@ -11,18 +11,18 @@ namespace KKT
         {
             // A driver that throws while reporting Connected counts as not connected rather than
             // letting the exception reach the caller.
-            bool r = false;
+            bool connected = false;
             if (FConst.fr_shtrihfr != null)
             {
                 try
                 {
-                    if (FConst.fr_shtrihfr.Connected) r = true;
+                    if (FConst.fr_shtrihfr.Connected) connected = true;
                 }
                 catch (Exception)
                 {
-                    r = false;                    
+                    connected = false;                    
                 }
-                return r;
+                return connected;
             }
             else return false;
         }
@@ -70,8 +70,7 @@ namespace KKT
             FConst.fr_shtrihfr.Password = 30;
             FConst.fr_shtrihfr.OpenSession();
 
-            string result = FConst.fr_shtrihfr.ResultCodeDescription;
-            return result;
+            return FConst.fr_shtrihfr.ResultCodeDescription;
         }
 
         public static string sale(string ssum, string egais_url, string egais_hash, string inn = "", string kpp = "", string kassa = "", string check_number = "", string products_list = "", string cashier = "", string email = "", string isreturn = "", string cashier_inn = "", string shift_number = "")
@@ -124,7 +123,7 @@ namespace KKT
             }
 
             string result = "";
-            string result_pdf = "";
+            string result_qr = "";
 
             // The total is turned into a string with the machine culture's decimal separator for
             // parsing, e.g. "150.00" becomes "150" and "150.50" becomes "150,50" under a comma.
@@ -134,16 +133,16 @@ namespace KKT
 
             // A missing or empty cutname setting counts as 0; a value that is not a number throws
             // here, before any item is sent.
-            string cut = ConfigurationManager.AppSettings["cutname"]; if (cut == null) cut = "0"; if (cut == "") cut = "0";
-            cut = cut.Trim();
-            Int32 cut1 = Int32.Parse(cut);
+            string cutname = ConfigurationManager.AppSettings["cutname"]; if (cutname == null) cutname = "0"; if (cutname == "") cutname = "0";
+            cutname = cutname.Trim();
+            Int32 cut_names = Int32.Parse(cutname);
 
             FConst.log("ok");
             if (products_list != "")
             {
                 FConst.log("trying to split product_list...");
-                string[] chars = new[] { "||" };
-                var products = products_list.Split(chars, StringSplitOptions.None);
+                string[] separator = new[] { "||" };
+                var products = products_list.Split(separator, StringSplitOptions.None);
                 FConst.log("ok");
                 int iproduct = 1;
                 foreach (string product in products)
@@ -173,24 +172,24 @@ namespace KKT
                     FConst.fr_shtrihfr.Quantity = Double.Parse(quantity); 
                     FConst.fr_shtrihfr.Department = 4; 
 
-                    Byte[] unicode_bytes1 = Encoding.UTF8.GetBytes(name);
+                    Byte[] utf8_bytes = Encoding.UTF8.GetBytes(name);
                     // Names are passed through windows-1251, so characters that have no mapping
                     // come out as substitutes before the length is cut.
-                    Byte[] ASCII_bytes1 = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("windows-1251"), unicode_bytes1);
-                    var name1 = Encoding.GetEncoding("windows-1251").GetString(ASCII_bytes1);
+                    Byte[] cp1251_bytes = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("windows-1251"), utf8_bytes);
+                    var printed_name = Encoding.GetEncoding("windows-1251").GetString(cp1251_bytes);
 
                     // With cutname set to 1 names are cut to 35 characters, otherwise to 72.
-                    if (cut1 == 1 && name1.Length > 35)
+                    if (cut_names == 1 && printed_name.Length > 35)
                     {
-                        FConst.fr_shtrihfr.StringForPrinting = name1.Substring(0, 35); 
+                        FConst.fr_shtrihfr.StringForPrinting = printed_name.Substring(0, 35); 
                     }
-                    else if (name1.Length > 72)
+                    else if (printed_name.Length > 72)
                     {
-                        FConst.fr_shtrihfr.StringForPrinting = name1.Substring(0, 72);
+                        FConst.fr_shtrihfr.StringForPrinting = printed_name.Substring(0, 72);
                     }
                     else
                     {
-                        FConst.fr_shtrihfr.StringForPrinting = name1;
+                        FConst.fr_shtrihfr.StringForPrinting = printed_name;
                     }
 
                     FConst.fr_shtrihfr.Sale();
@@ -201,15 +200,15 @@ namespace KKT
             }
             else
             {
-                Byte[] unicode_bytes1 = Encoding.UTF8.GetBytes("Товары");
-                Byte[] ASCII_bytes1 = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("windows-1251"), unicode_bytes1);
-                var name1 = Encoding.GetEncoding("windows-1251").GetString(ASCII_bytes1);
-                if (cut1 == 1)
+                Byte[] utf8_bytes = Encoding.UTF8.GetBytes("Товары");
+                Byte[] cp1251_bytes = Encoding.Convert(Encoding.UTF8, Encoding.GetEncoding("windows-1251"), utf8_bytes);
+                var printed_name = Encoding.GetEncoding("windows-1251").GetString(cp1251_bytes);
+                if (cut_names == 1)
                 {
-                    if (name1.Length > 35) name1 = name1.Substring(0, 35);
+                    if (printed_name.Length > 35) printed_name = printed_name.Substring(0, 35);
                 }
 
-                FConst.fr_shtrihfr.StringForPrinting = name1; //Наименование товара
+                FConst.fr_shtrihfr.StringForPrinting = printed_name; //Наименование товара
 
                 FConst.fr_shtrihfr.Price = Decimal.Parse(subtotal); //Цена
                 FConst.fr_shtrihfr.Quantity = 1; //Количество
@@ -269,24 +268,24 @@ namespace KKT
                     FConst.fr_shtrihfr.PrintBarcodeGraph();
                     // The barcode result is kept apart so that a QR failure reaches the caller
                     // without hiding the receipt result.
-                    result_pdf = FConst.fr_shtrihfr.ResultCodeDescription;
+                    result_qr = FConst.fr_shtrihfr.ResultCodeDescription;
 
                     FConst.fr_shtrihfr.StringForPrinting = " ";
                     FConst.fr_shtrihfr.PrintString();
                     FConst.fr_shtrihfr.WaitForPrinting();
 
-                    string str3 = "";
+                    string piece = "";
                     // Ceiling division, e.g. a 70-character URL gives (70+31)/32 = 3 lines of 32,
                     // 32 and 6 characters.
-                    int npages = (int)Math.Truncate((double)((egais_url.Length + 32) - 1) / 32);
-                    for (int i = 0; i < npages; i++)
+                    int nlines = (egais_url.Length + 32 - 1) / 32;
+                    for (int i = 0; i < nlines; i++)
                     {
                         // The last chunk takes only the remaining characters so that Substring
                         // does not run past the end.
-                        if ((egais_url.Length - (i * 32)) > 32) str3 = egais_url.Substring(i * 32, 32);
-                        else str3 = egais_url.Substring(i * 32, egais_url.Length - (i * 32));
+                        if ((egais_url.Length - (i * 32)) > 32) piece = egais_url.Substring(i * 32, 32);
+                        else piece = egais_url.Substring(i * 32, egais_url.Length - (i * 32));
 
-                        FConst.fr_shtrihfr.StringForPrinting = str3;
+                        FConst.fr_shtrihfr.StringForPrinting = piece;
                         FConst.fr_shtrihfr.PrintString();
                         FConst.fr_shtrihfr.WaitForPrinting();
                     }
@@ -297,14 +296,14 @@ namespace KKT
 
                     if (egais_hash != "")
                     {
-                        str3 = "";
-                        npages = (int)Math.Truncate((double)((egais_hash.Length + 32) - 1) / 32);
-                        for (int i = 0; i < npages; i++)
+                        piece = "";
+                        nlines = (egais_hash.Length + 32 - 1) / 32;
+                        for (int i = 0; i < nlines; i++)
                         {
-                            if ((egais_hash.Length - (i * 32)) > 32) str3 = egais_hash.Substring(i * 32, 32);
-                            else str3 = egais_hash.Substring(i * 32, egais_hash.Length - (i * 32));
+                            if ((egais_hash.Length - (i * 32)) > 32) piece = egais_hash.Substring(i * 32, 32);
+                            else piece = egais_hash.Substring(i * 32, egais_hash.Length - (i * 32));
 
-                            FConst.fr_shtrihfr.StringForPrinting = str3;
+                            FConst.fr_shtrihfr.StringForPrinting = piece;
                             FConst.fr_shtrihfr.PrintString();
                             FConst.fr_shtrihfr.WaitForPrinting();
                         }
@@ -322,7 +321,7 @@ namespace KKT
 
             // A single space joins the two results, so when no QR was printed the text ends with a
             // trailing space.
-            return result + " " + result_pdf;
+            return result + " " + result_qr;
         }
 
         public static string xreport()
