@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Globalization;
-using System.Reflection;
 using FprnM1C;
 using System.Runtime.InteropServices;
 using Atol.Drivers10.Fptr;
@@ -14,18 +12,13 @@ namespace KKT
     /// </summary>
     public static class Atol
     {
-        public static void log(String s)
-        {
-            File.AppendAllText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\debug.txt", DateTime.Now.ToString() + " " + s + "\r\n");
-        }
-
         /// <summary>
         /// Only tests that FConst.fr_atol has been created, never that the register answers; the
         /// argument is unused.
         /// </summary>
         public static bool check_conn(FprnM8 comport)
         {
-            log("entered subroutine check_conn");
+            FConst.log("entered subroutine check_conn");
             bool is_comport_alive = false;
             try
             {
@@ -36,13 +29,8 @@ namespace KKT
             {
                 is_comport_alive = false;
             }
-            log("is_comport_alive=" + is_comport_alive);
-            if (!is_comport_alive)
-            {
-                return false;
-            }
-            else
-                return true;
+            FConst.log("is_comport_alive=" + is_comport_alive);
+            return is_comport_alive;
         }
 
 
@@ -66,7 +54,7 @@ namespace KKT
         /// </summary>
         public static string init2(string comport, int baud, string device, int timeout)
         {
-            log("entered subroutine init");
+            FConst.log("entered subroutine init");
             FConst.fr_atol.AddDevice();
 
             
@@ -95,7 +83,7 @@ namespace KKT
                 FConst.fr_atol.PortNumber = int.Parse("100" + tmp_str_port_num); // USB - первая переменная
             else
                 FConst.fr_atol.PortNumber = int.Parse("10" + tmp_str_port_num); // USB - первая переменная
-            log("port number used " + FConst.fr_atol.PortNumber);
+            FConst.log("port number used " + FConst.fr_atol.PortNumber);
 
             // Maps a bit rate to the driver's speed index; any rate not listed leaves BaudRate
             // unchanged.
@@ -109,7 +97,7 @@ namespace KKT
             else if (baud == 57600) FConst.fr_atol.BaudRate = 14;
             else if (baud == 115200) FConst.fr_atol.BaudRate = 18;
 
-            log("baud rate used " + FConst.fr_atol.BaudRate.ToString());
+            FConst.log("baud rate used " + FConst.fr_atol.BaudRate.ToString());
 
             FConst.fr_atol.Model = FConst.atol_model;
             // Disabling first forces a reconnect with the new model, port and speed instead of
@@ -117,7 +105,7 @@ namespace KKT
             if (FConst.fr_atol.DeviceEnabled)
                 FConst.fr_atol.DeviceEnabled = false;
             FConst.fr_atol.DeviceEnabled = true;
-            log("init finishing... " + FConst.fr_atol.ResultDescription);
+            FConst.log("init finishing... " + FConst.fr_atol.ResultDescription);
 
             return FConst.fr_atol.ResultDescription;
         }
@@ -142,8 +130,7 @@ namespace KKT
         }
 
         /// <summary>
-        /// Prints a cash-only sale. isreturn and questions_total are never used, so every receipt
-        /// here is CheckType 1. The e-mail attribute is written before SetMode, the cashier
+        /// Prints a cash-only sale. isreturn is never used, so every receipt here is CheckType 1. The e-mail attribute is written before SetMode, the cashier
         /// attributes after it and before OpenCheck.
         /// </summary>
         public static string sale(FprnM8 ffr, String ssum, string egais_url, string egais_hash, string inn = "", string kpp = "", string kassa = "", string check_number = "", string products_list = "", string cashier = "", string email = "", string isreturn = "", string cashier_inn = "", string shift_number = "")
@@ -203,8 +190,7 @@ namespace KKT
                     if (tmp_sum.Contains(".0000")) tmp_sum = tmp_sum.Replace(".0000", "");
                     if (tmp_sum.Contains(".00")) tmp_sum = tmp_sum.Replace(".00", "");
                     if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
-                    int questions_total = 0;
-                    string tmp_priduct_name = "";
+                    string last_quantity = "";
 
                     // заполняем список продуктов
                     if (products_list != "")
@@ -215,11 +201,11 @@ namespace KKT
                         foreach (string line in lines)
                         {
                             string[] words = line.Split(new string[] { "::" }, StringSplitOptions.None);
-                            string firma_name = words[0];
+                            string product_name = words[0];
                             string product_q = words[2];
                             string product_price = words[1];
 
-                            tmp_priduct_name = product_q;
+                            last_quantity = product_q;
                             if (product_price.Contains(".0000")) product_price = product_price.Replace(".0000", "");
                             if (product_price.Contains(".00")) product_price = product_price.Replace(".00", "");
                             if (product_price.Contains(".")) product_price = product_price.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
@@ -231,18 +217,15 @@ namespace KKT
                             FConst.fr_atol.ItemType = 1; // тип позиции - "товар"
                             FConst.fr_atol.PaymentMode = 4; // 4 - полный расчет
                             FConst.fr_atol.TaxTypeNumber = 4; // 4 - ОСНО, АТОЛ 1-6 - основной
-                            FConst.fr_atol.Name = firma_name;
+                            FConst.fr_atol.Name = product_name;
                             FConst.fr_atol.Price = Double.Parse(product_price);
                             FConst.fr_atol.Quantity = Double.Parse(product_q);
                             FConst.fr_atol.Department = 4; // отдел (0-16)
 
                             if (FConst.fr_atol.Registration() != 0)
                             {
-                                return "Registration: " + FConst.fr_atol.ResultDescription + ": " + firma_name + "; " + product_price + "; " + product_q;
+                                return "Registration: " + FConst.fr_atol.ResultDescription + ": " + product_name + "; " + product_price + "; " + product_q;
                             }
-
-                            // Truncates fractional quantities, e.g. 1,5 adds 1.
-                            questions_total += (int)Double.Parse(product_q);
                         }
                     }
                     else
@@ -258,7 +241,7 @@ namespace KKT
                     // закрытие чека
                     if (FConst.fr_atol.CloseCheck() != 0)
                     {
-                        return "CloseCheck: " + FConst.fr_atol.ResultDescription + ", " + tmp_priduct_name;
+                        return "CloseCheck: " + FConst.fr_atol.ResultDescription + ", " + last_quantity;
                     }
                     else
                     {
@@ -398,11 +381,11 @@ namespace KKT
         }
 
         /// <summary>
-        /// Mode 3 and ReportType 1 close the shift. Both branches return the same text.
+        /// Mode 3 and ReportType 1 close the shift.
         /// </summary>
         public static string zreport(FprnM8 ffr)
         {
-            log("entered subroutine zreport");
+            FConst.log("entered subroutine zreport");
             if (!check_conn(FConst.fr_atol))
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
@@ -413,11 +396,6 @@ namespace KKT
             FConst.fr_atol.ReportType = 1; // 1 - отчет с гашением. В этом режиме возможно только выполнение Z-отчетов.
             FConst.fr_atol.Report();
 
-            if (
-                FConst.fr_atol.ResultCode != 0
-                )
-                return FConst.fr_atol.ResultDescription;
-
             return FConst.fr_atol.ResultDescription;
         }
 
@@ -426,7 +404,7 @@ namespace KKT
         /// </summary>
         public static string status(FprnM8 fr)
         {
-            log("entered subroutine status");
+            FConst.log("entered subroutine status");
             if (!check_conn(FConst.fr_atol))
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
-using System.Reflection;
 using Atol.Drivers10.Fptr;
 
 
@@ -12,10 +10,6 @@ namespace KKT
     /// </summary>
     internal class Atol10
     {
-        public static void log(String s)
-        {
-            File.AppendAllText(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\debug.txt", DateTime.Now.ToString() + " " + s + "\r\n");
-        }
         /// <summary>
         /// Requests the short status (data type 0). Returns false if the link is closed or
         /// queryData fails with a negative code.
@@ -25,8 +19,8 @@ namespace KKT
             if (FConst.fr_atol10.isOpened())
             {
                 FConst.fr_atol10.setParam(65587, 0);//LIBFPTR_PARAM_DATA_TYPE
-                int lok = FConst.fr_atol10.queryData();
-                if (lok < 0) { 
+                int result = FConst.fr_atol10.queryData();
+                if (result < 0) { 
                     return false; 
                 }
                 return true;
@@ -59,10 +53,10 @@ namespace KKT
         /// </summary>
         public static string init2(string comport, int baud, string device, int timeout)
         {
-            FConst.fr_atol10.setSingleSetting("Model", (500).ToString()); // указываем поддерживаемую модель ККТ.
-            FConst.fr_atol10.setSingleSetting("Port", (0).ToString()); // указываем способ открытия связи с ККТ.
+            FConst.fr_atol10.setSingleSetting("Model", "500"); // указываем поддерживаемую модель ККТ.
+            FConst.fr_atol10.setSingleSetting("Port", "0"); // указываем способ открытия связи с ККТ.
             FConst.fr_atol10.setSingleSetting("ComFile", comport); // указываем порт подключения ККТ.
-            FConst.fr_atol10.setSingleSetting("BaudRate", (115200).ToString()); // указываем скорость обмена информацией с ККТ.
+            FConst.fr_atol10.setSingleSetting("BaudRate", "115200"); // указываем скорость обмена информацией с ККТ.
             FConst.fr_atol10.applySingleSettings(); // применяем настройки соединения 
             FConst.fr_atol10.open(); // устанавливаем соединение
 
@@ -81,7 +75,7 @@ namespace KKT
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
             // открываем смену
-            string neww = "";
+            string result = "";
             // указываем ИНН и ФИО
             FConst.fr_atol10.setParam(1021, cashier);//LIBFPTR_PARAM_OPERATOR_NAME 
             FConst.fr_atol10.setParam(1203, cashier_inn);//LIBFPTR_PARAM_OPERATOR_VATIN 
@@ -92,12 +86,12 @@ namespace KKT
             // выводим сообщение о результате выполнения и статистику
             if (confirmDocumentClosed == 0)
             {
-                neww = "Ошибок нет";
+                result = "Ошибок нет";
             }
             else
-                neww = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
+                result = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
 
-            return neww;
+            return result;
         }
         /// <summary>
         /// Sale or refund depending on whether isreturn is empty. When check_conn_before_print is
@@ -112,7 +106,6 @@ namespace KKT
                     return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
             }
 
-            string s_result = "";
             // регистрируем пробитие
             FConst.fr_atol10.setParam(1021, cashier);
             FConst.fr_atol10.setParam(1203, cashier_inn);
@@ -140,19 +133,16 @@ namespace KKT
             if (tmp_sum.Contains(".0000")) tmp_sum = tmp_sum.Replace(".0000", "");
             if (tmp_sum.Contains(".00")) tmp_sum = tmp_sum.Replace(".00", "");
             if (tmp_sum.Contains(".")) tmp_sum = tmp_sum.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
-            int questions_total = 0;
-            string tmp_priduct_name = "";
             if (products_list != "")
             {
                 string[] lines = products_list.Split(new string[] { "||" }, StringSplitOptions.None);
                 foreach (string line in lines)
                 {
                     string[] words = line.Split(new string[] { "::" }, StringSplitOptions.None);
-                    string firma_name = words[0];
+                    string product_name = words[0];
                     string product_q = words[2];
                     string product_price = words[1];
 
-                    tmp_priduct_name = product_q;
                     if (product_price.Contains(".0000")) product_price = product_price.Replace(".0000", "");
                     if (product_price.Contains(".00")) product_price = product_price.Replace(".00", "");
                     if (product_price.Contains(".")) product_price = product_price.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
@@ -162,7 +152,7 @@ namespace KKT
                     if (product_q.Contains(".")) product_q = product_q.TrimEnd('0').TrimEnd('.');
                     if (product_q.Contains(".")) product_q = product_q.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
 
-                    FConst.fr_atol10.setParam(65631, firma_name); // название позиции (LIBFPTR_PARAM_COMMODITY_NAME)
+                    FConst.fr_atol10.setParam(65631, product_name); // название позиции (LIBFPTR_PARAM_COMMODITY_NAME)
                     FConst.fr_atol10.setParam(65632, Double.Parse(product_price)); // цена с учетом всех скидок и наценок за единицу товара (LIBFPTR_PARAM_PRICE)
                     FConst.fr_atol10.setParam(65633, Double.Parse(product_q)); // количество, отпущенное покупателю (LIBFPTR_PARAM_QUANTITY)
                     FConst.fr_atol10.setParam(65569, 6);
@@ -172,8 +162,6 @@ namespace KKT
                     // регистрация товарной позиции
                     if (FConst.fr_atol10.registration() < 0)
                     { return "Ошибка registration: " + FConst.fr_atol10.errorDescription(); }
-
-                    questions_total += (int)Double.Parse(product_q);
                 }
             }
             else
@@ -183,7 +171,7 @@ namespace KKT
 
             // печать чека по списку
             // печать шапки документа
-            string my_err = "";
+            string err_egais = "";
             // Unlike the older driver, the QR block is printed inside the open receipt, before
             // closeReceipt.
             if (egais_url != "" && egais_url != "http://")
@@ -202,10 +190,10 @@ namespace KKT
                 text = egais_hash;
                 FConst.fr_atol10.setParam(65536, text); FConst.fr_atol10.printText();
 
-                my_err = "Ошибок нет";
+                err_egais = "Ошибок нет";
                 // Only reflects the last call; failures of earlier printText or printBarcode calls
                 // are not reported separately.
-                if (FConst.fr_atol10.errorDescription() != "") my_err = FConst.fr_atol10.errorDescription();
+                if (FConst.fr_atol10.errorDescription() != "") err_egais = FConst.fr_atol10.errorDescription();
             }
 
             // No payment is registered before closing; the sum parsed above is never used.
@@ -213,8 +201,7 @@ namespace KKT
             if (FConst.fr_atol10.closeReceipt() < 0)
             { return "Ошибка closeReceipt: " + FConst.fr_atol10.errorDescription(); }
 
-            string result = "Ошибок нет";
-            return result + " " + my_err;
+            return "Ошибок нет " + err_egais;
         }
         /// <summary>
         /// Reports the driver's error text if any, otherwise success.
@@ -225,9 +212,8 @@ namespace KKT
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
             FConst.fr_atol10.cancelReceipt();
-            string new2 = "Ошибок нет";
             if (FConst.fr_atol10.errorDescription() != "") return FConst.fr_atol10.errorDescription();
-            return new2;
+            return "Ошибок нет";
         }
         public static string continuePrint()
         {
@@ -235,16 +221,15 @@ namespace KKT
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
             FConst.fr_atol10.continuePrint();
-            string new2 = "Ошибок нет";
             if (FConst.fr_atol10.errorDescription() != "") return FConst.fr_atol10.errorDescription();
-            return new2;
+            return "Ошибок нет";
         }
         public static string xreport()
         {
             if (!check_conn())
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
-            string neww = "";
+            string result = "";
 
             // Report type 1 here is the X report; type 0 in zreport closes the shift.
             FConst.fr_atol10.setParam(65546, 1);
@@ -253,29 +238,29 @@ namespace KKT
             int confirmDocumentClosed = FConst.fr_atol10.checkDocumentClosed(); // проверяем результат генерации фискального документа 
             if (confirmDocumentClosed == 0)
             {
-                neww = "Ошибок нет";
+                result = "Ошибок нет";
             }
             else
-                neww = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
-            return neww;
+                result = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
+            return result;
         }
         public static string zreport()
         {
             if (!check_conn())
                 return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
 
-            string neww = "";
+            string result = "";
             FConst.fr_atol10.setParam(65546, 0);//LIBFPTR_PARAM_REPORT_TYPE 
             FConst.fr_atol10.report();
 
             int confirmDocumentClosed = FConst.fr_atol10.checkDocumentClosed(); // проверяем результат генерации фискального документа 
             if (confirmDocumentClosed == 0)
             {
-                neww = "Ошибок нет";
+                result = "Ошибок нет";
             }
             else
-                neww = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
-            return neww;
+                result = FConst.fr_atol10.errorDescription(); // получаем текст ошибки
+            return result;
         }
         /// <summary>
         /// Queries the short status and formats the mode with its sub-mode, e.g. "Команды
