@@ -24,20 +24,16 @@ namespace KKT
         /// </summary>
         public static bool check_conn(SerialPort comport)
         {
-            bool b = false;
+            bool is_open = false;
             try
             {
-                if (comport.IsOpen) b = true;
+                if (comport.IsOpen) is_open = true;
             }
             catch (Exception)
             {
-                b = false;
+                is_open = false;
             }
-            if (b == false)
-            {
-                return false;
-            }
-            else return true;
+            return is_open;
         }
 
         /// <summary>
@@ -158,9 +154,8 @@ namespace KKT
         /// Command "23" with the password field "ADMIN". Returns a human-readable error text, or
         /// the no-connection text if the port is not open.
         /// </summary>
-        public static string start(SerialPort pport)
+        public static string start(SerialPort port)
         {
-            SerialPort port = pport;
             if (check_conn(port) == false) return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
             char[] w = new char[16];
             w[0] = (char)0x02;
@@ -234,9 +229,8 @@ namespace KKT
         /// second document carrying the link and signature text follows. Returns the close result
         /// and the result of the last step, joined by a space.
         /// </summary>
-        public static string sale(SerialPort pport, string ssum, string egais_url, string egais_hash, string inn = "", string kpp = "", string kassa = "", string check_number = "", string products_list = "", string cashier = "", string isreturn = "", string cashier_inn = "", string shift_number = "")
+        public static string sale(SerialPort port, string ssum, string egais_url, string egais_hash, string inn = "", string kpp = "", string kassa = "", string check_number = "", string products_list = "", string cashier = "", string isreturn = "", string cashier_inn = "", string shift_number = "")
         {
-            SerialPort port = pport;
 
             // The open-port check runs only when FConst.check_conn_before_print is exactly "yes".
             // Otherwise a closed port surfaces as an exception from Write.
@@ -247,8 +241,8 @@ namespace KKT
 
             // A bare line feed (0x0A), written outside any frame between the link and signature
             // blocks.
-            char[] testbyte = new char[1];
-            testbyte[0] = (char)0x0A;
+            char[] line_feed = new char[1];
+            line_feed[0] = (char)0x0A;
 
             byte[] w = new byte[1024];
 
@@ -344,11 +338,11 @@ namespace KKT
             if (products_list != "")
             {
                 // products_list holds items separated by "||". Each item is
-                // "name::price::quantity", where index 1 goes to Price and index 2 to Summ. An
+                // "name::price::quantity", where index 1 goes to price and index 2 to quantity. An
                 // item with fewer than three parts throws IndexOutOfRangeException.
-                string[] tovaries = products_list.Split(new[] { "||" }, StringSplitOptions.None);
-                int tovaries_count = 1;
-                foreach (string tovary in tovaries)
+                string[] items = products_list.Split(new[] { "||" }, StringSplitOptions.None);
+                int item_number = 1;
+                foreach (string item in items)
                 {
                     // A fresh 8192-byte buffer per item, so the name plus the other fields must
                     // fit within it.
@@ -358,18 +352,18 @@ namespace KKT
                     w[5] = NumPart;//NUM
                     Encoding.ASCII.GetBytes("42").CopyTo(w, 6);//Продажа позиции
 
-                    string[] prods = tovary.Split(new[] { "::" }, StringSplitOptions.None);
+                    string[] prods = item.Split(new[] { "::" }, StringSplitOptions.None);
                     string name = prods[0];//BV "230902 COLA; НДС 20%; 2,00x65,60" 
-                    string Summ = prods[2];//BV "0.020"
-                    string Price = prods[1];//BV "656,0"
+                    string quantity = prods[2];//BV "0.020"
+                    string price = prods[1];//BV "656,0"
                     // Strips trailing zero decimals. For example, "65.6000" loses ".0000" and
                     // stays "65.6", while "2.00" becomes "2". The ".0000" check must come first,
                     // or "1.0000" would turn into "100". The quantity loses every trailing zero:
                     // "1.000" is "1" and "0.500" is "0.5".
-                    if (Price.Contains(".0000")) Price = Price.Replace(".0000", "");
-                    if (Price.Contains(".00")) Price = Price.Replace(".00", "");
-                    if (Summ.Contains(".0000")) Summ = Summ.Replace(".0000", "");
-                    if (Summ.Contains(".")) Summ = Summ.TrimEnd('0').TrimEnd('.');
+                    if (price.Contains(".0000")) price = price.Replace(".0000", "");
+                    if (price.Contains(".00")) price = price.Replace(".00", "");
+                    if (quantity.Contains(".0000")) quantity = quantity.Replace(".0000", "");
+                    if (quantity.Contains(".")) quantity = quantity.TrimEnd('0').TrimEnd('.');
 
                     source = new byte[0];
                     // The item name is URL-unescaped and sent in code page 866, the same way as
@@ -383,18 +377,18 @@ namespace KKT
                     // This 0x1C ends an empty field between the name and the quantity.
                     w[cnt] = (byte)28;
                     cnt++;
-                    int dlina = Summ.ToString().Length;
-                    // Writes Summ character by character as ASCII, the decimal point of a weighed
+                    int length = quantity.Length;
+                    // Writes the quantity character by character as ASCII, the decimal point of a weighed
                     // quantity included, as the price below.
-                    for (int i = 0; i < dlina; i++)
+                    for (int i = 0; i < length; i++)
                     {
-                        w[cnt] = (byte)Summ[i];
+                        w[cnt] = (byte)quantity[i];
                         cnt++;
                     }
                     w[cnt] = (byte)28;
                     cnt++;
-                    Encoding.ASCII.GetBytes(Price).CopyTo(w, cnt);//Печать чека (тег 8) 
-                    cnt += Price.Length;
+                    Encoding.ASCII.GetBytes(price).CopyTo(w, cnt);//Печать чека (тег 8) 
+                    cnt += price.Length;
                     w[cnt] = (byte)28;
                     cnt++;
                     // 51 is ASCII '3', sent in every item frame, including the single-item frame
@@ -406,10 +400,10 @@ namespace KKT
 
                     // The 1-based position number is written as decimal ASCII digits. For example,
                     // item 12 is sent as '1','2'.
-                    dlina = tovaries_count.ToString().Length;
-                    for (int i = 0; i < dlina; i++)
+                    length = item_number.ToString().Length;
+                    for (int i = 0; i < length; i++)
                     {
-                        string one = Convert.ToString(tovaries_count)[i].ToString();
+                        string one = Convert.ToString(item_number)[i].ToString();
                         w[cnt] = (byte)(((byte)48) + Convert.ToByte(one));
                         cnt++;
                     }
@@ -460,7 +454,7 @@ namespace KKT
                     }
                     FConst.log(s);
                     NumPart++;
-                    tovaries_count++;
+                    item_number++;
                 }
             }
             else
@@ -812,8 +806,8 @@ namespace KKT
 
                     // Two bare line feeds, sent unframed between the "41" frame and the text
                     // lines.
-                    port.Write(testbyte, 0, 1);
-                    port.Write(testbyte, 0, 1);
+                    port.Write(line_feed, 0, 1);
+                    port.Write(line_feed, 0, 1);
 
                     // The link is then printed as text with command "40" in pieces of at most 72
                     // characters, each followed by a field "1".
@@ -937,7 +931,7 @@ namespace KKT
                     }
 
                     // One more bare line feed between the link text and the signature text.
-                    port.Write(testbyte, 0, 1);
+                    port.Write(line_feed, 0, 1);
 
                     string egais_hash1 = "";
                     // The signature text goes out the same way: its first 72 characters in one
@@ -1060,7 +1054,7 @@ namespace KKT
                         FConst.log(s);
                     }
 
-                    port.Write(testbyte, 0, 1);
+                    port.Write(line_feed, 0, 1);
 
                     // Closes the second document with command "31" and field "0". Its reply is
                     // what err_egais decodes.
@@ -1124,9 +1118,8 @@ namespace KKT
         /// <summary>
         /// Command "20" with one empty field. Returns the decoded error text for the reply.
         /// </summary>
-        public static string xreport(SerialPort pport)
+        public static string xreport(SerialPort port)
         {
-            SerialPort port = pport;
             if (check_conn(port) == false) return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
             char[] w = new char[12];
             w[0] = (char)0x02;//STX
@@ -1186,9 +1179,8 @@ namespace KKT
         /// <summary>
         /// Command "21" with fields "ADMIN" and "3". Returns the decoded error text for the reply.
         /// </summary>
-        public static string zreport(SerialPort pport)
+        public static string zreport(SerialPort port)
         {
-            SerialPort port = pport;
             if (check_conn(port) == false) return "Нет связи. Перезапустите кассовый аппарат, затем переподключите ККТ в разделе Касса";
             char[] w = new char[19];
             w[0] = (char)0x02;//STX
@@ -1236,20 +1228,20 @@ namespace KKT
                 }
             }
             FConst.log(s);
-            string err_xreport = "";
-            if (s.Substring(4, 2) == "00") err_xreport = "Ошибок нет";
-            else if (s.Substring(4, 2) == "01") err_xreport = "Функция невыполнима в данном режиме";
-            else if (s.Substring(4, 2) == "02") err_xreport = "Неверный номер функции";
-            else if (s.Substring(4, 2) == "03") err_xreport = "Некорректный формат команды";
-            else if (s.Substring(4, 2) == "05") err_xreport = "Таймаут при передаче информации";
-            else if (s.Substring(4, 2) == "07") err_xreport = "Ошибка контрольной суммы, сообщите разработчику";
-            else if (s.Substring(4, 2) == "09") err_xreport = "Принтер не готов";
-            else if (s.Substring(4, 2) == "08") err_xreport = "Конец бумаги";
-            else if (s.Substring(4, 2) == "0A") err_xreport = "Смена больше 24 часов";
-            else if (s.Substring(4, 2) == "0B") err_xreport = "Разница во времени больше 8 минут";
-            else err_xreport = "Ошибка " + s.Substring(4, 2) + " сообщите разработчику";
+            string err_zreport = "";
+            if (s.Substring(4, 2) == "00") err_zreport = "Ошибок нет";
+            else if (s.Substring(4, 2) == "01") err_zreport = "Функция невыполнима в данном режиме";
+            else if (s.Substring(4, 2) == "02") err_zreport = "Неверный номер функции";
+            else if (s.Substring(4, 2) == "03") err_zreport = "Некорректный формат команды";
+            else if (s.Substring(4, 2) == "05") err_zreport = "Таймаут при передаче информации";
+            else if (s.Substring(4, 2) == "07") err_zreport = "Ошибка контрольной суммы, сообщите разработчику";
+            else if (s.Substring(4, 2) == "09") err_zreport = "Принтер не готов";
+            else if (s.Substring(4, 2) == "08") err_zreport = "Конец бумаги";
+            else if (s.Substring(4, 2) == "0A") err_zreport = "Смена больше 24 часов";
+            else if (s.Substring(4, 2) == "0B") err_zreport = "Разница во времени больше 8 минут";
+            else err_zreport = "Ошибка " + s.Substring(4, 2) + " сообщите разработчику";
 
-            return err_xreport;
+            return err_zreport;
         }
 
         /// <summary>
