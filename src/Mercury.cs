@@ -84,19 +84,18 @@ namespace KKT
             System.IO.File.AppendAllText(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt",
                         DateTime.Now.ToString() + " Cashier=" + cashier + "\r\n");
-            
-            string ans = "";
+
 
             // A whole total such as "150.00" is cut to "150" and gets ".00" again, giving
             // "150.00"; one with kopecks such as "150.50" keeps its point, as the XML takes it.
-            string summ1 = ssum;
+            string sum = ssum;
             if (ssum.Contains(".00"))
             {
-                summ1 = ssum.Replace(".00", "");
+                sum = ssum.Replace(".00", "");
             }
-            if (!summ1.Contains("."))
+            if (!sum.Contains("."))
             {
-                summ1 = summ1 + ".00";
+                sum = sum + ".00";
             }
 
             string xml = "";
@@ -110,45 +109,45 @@ namespace KKT
                 {
                     string[] eacharr = each.Split(new String[] { "::" }, StringSplitOptions.None);
 
-                    string ssnm = eacharr[0];
+                    string name = eacharr[0];
 
                     // Trailing zero decimals are stripped: "2.0000" and "2.000" are 2, "0.500" is
                     // 0.5, a weighed quantity that the XML takes with its point.
-                    string scount2 = eacharr[2];
-                    if (scount2.Contains(".0000"))
-                        scount2 = scount2.Replace(".0000", "");
-                    if (scount2.Contains("."))
-                        scount2 = scount2.TrimEnd('0').TrimEnd('.');
+                    string squantity = eacharr[2];
+                    if (squantity.Contains(".0000"))
+                        squantity = squantity.Replace(".0000", "");
+                    if (squantity.Contains("."))
+                        squantity = squantity.TrimEnd('0').TrimEnd('.');
                     // If the quantity isn't a number, the position keeps quantity 1. The failure
                     // is only logged.
-                    decimal count2 = 1;
+                    decimal quantity = 1;
                     try
                     {
-                        count2 = decimal.Parse(scount2, System.Globalization.CultureInfo.InvariantCulture);
+                        quantity = decimal.Parse(squantity, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
                         System.IO.File.AppendAllText(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt",
-                        DateTime.Now.ToString() + " Mercury exception on decimal.Parse: " + scount2 + "\r\n");
+                        DateTime.Now.ToString() + " Mercury exception on decimal.Parse: " + squantity + "\r\n");
                     }
 
                     // The price gets the same ordered suffix stripping as the total; a whole price
                     // gets ".00" again and one with kopecks keeps its point.
-                    string sprice2 = eacharr[1];
-                    if (sprice2.Contains(".0000"))
-                        sprice2 = sprice2.Replace(".0000", "");
-                    if (sprice2.Contains(".00"))
-                        sprice2 = sprice2.Replace(".00", "");
-                    if (!sprice2.Contains("."))
-                        sprice2 = sprice2 + ".00";
+                    string sprice = eacharr[1];
+                    if (sprice.Contains(".0000"))
+                        sprice = sprice.Replace(".0000", "");
+                    if (sprice.Contains(".00"))
+                        sprice = sprice.Replace(".00", "");
+                    if (!sprice.Contains("."))
+                        sprice = sprice + ".00";
 
                     // The name is cut to 48 characters and escaped because it goes inside an XML
                     // attribute. "&" is escaped before "<" and ">" so their entities aren't
                     // escaped twice.
-                    string text = ssnm;
-                    if (ssnm.Length > 48)
-                        text = ssnm.Substring(0, 48);
+                    string text = name;
+                    if (name.Length > 48)
+                        text = name.Substring(0, 48);
                     text = text.Replace('"', ' ');
                     text = text.Replace("&", "&amp;");
                     text = text.Replace("<", "&lt;");
@@ -156,7 +155,7 @@ namespace KKT
 
 
                     // Every position is sent with Tax "none".
-                    products = products + "<FiscalString Name=\"" + text + "\" Quantity=\"" + count2.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Price=\"" + sprice2 + "\" Tax=\"none\" />";
+                    products = products + "<FiscalString Name=\"" + text + "\" Quantity=\"" + quantity.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" Price=\"" + sprice + "\" Tax=\"none\" />";
                 }
             }
 
@@ -167,7 +166,7 @@ namespace KKT
             "  <Positions>" + 
                 "    " + products + 
                 "  </Positions>" + 
-                "  <Payments Cash=\"" + summ1 + "\" CashLessType1=\"0\" />" + 
+                "  <Payments Cash=\"" + sum + "\" CashLessType1=\"0\" />" + 
                 "</CheckPackage>";
 
             System.IO.File.AppendAllText(
@@ -178,13 +177,13 @@ namespace KKT
             string strLastMac = "";
             // ProcessCheck overwrites sessionNumber and sets numberDocument, and both are printed
             // on the stamp slip below.
-            bool open = fr.ProcessCheck(idDevice, cashier, false, xml, out numberDocument, out sessionNumber, out strLastCheckSum, out strLastMac);
+            bool processed = fr.ProcessCheck(idDevice, cashier, false, xml, out numberDocument, out sessionNumber, out strLastCheckSum, out strLastMac);
             System.IO.File.AppendAllText(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt",
-                        DateTime.Now.ToString() + " Mercury ProcessCheck=" + open+"\r\n");
+                        DateTime.Now.ToString() + " Mercury ProcessCheck=" + processed+"\r\n");
             string strError = "";
             fr.GetLastError(out strError);
-            if (!open)
+            if (!processed)
             {
                 System.IO.File.AppendAllText(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt",
@@ -192,8 +191,7 @@ namespace KKT
             }
 
             //Печать акцизной марки или штрихкода
-            bool ok = false;
-            string strError2 = "-";
+            string err_egais = "-";
             if (egais_url != "" && egais_url != "http://")
             {
                 // Date and time come from the local clock at print time, not from the register.
@@ -218,22 +216,19 @@ namespace KKT
                 fr.PrintTextDocument(idDevice, xml);
                 // The driver's last-error text after printing becomes the second part of the
                 // result.
-                fr.GetLastError(out ans);
-
-                if (ok) strError2 = "Ошибок нет";
-                else strError2 = ans;
+                fr.GetLastError(out err_egais);
 
             }
 
             // Both branches append the stamp-step result. With no stamp it is "-".
-            if (open) return "Ошибок нет "+strError2;
-            else return strError + strError2;
+            if (processed) return "Ошибок нет "+err_egais;
+            else return strError + err_egais;
         }
 
         public static string xreport(MercuryCom.OfdFPDriver fr)
         {
-            bool open = fr.PrintXReport(idDevice);
-            if (!open)
+            bool printed = fr.PrintXReport(idDevice);
+            if (!printed)
             {
                 string strError = "";
                 fr.GetLastError(out strError);
@@ -250,8 +245,8 @@ namespace KKT
         {
             // The Z report is done by CloseShift, which also updates sessionNumber and
             // documentNumber.
-            bool open = fr.CloseShift(idDevice, "Кассир", out sessionNumber, out documentNumber);
-            if (!open)
+            bool closed = fr.CloseShift(idDevice, "Кассир", out sessionNumber, out documentNumber);
+            if (!closed)
             {
                 string strError = "";
                 fr.GetLastError(out strError);
