@@ -231,27 +231,22 @@ namespace KKT
                             if (text.Length > 14)
                                 prepay_type = text[14];
 
-                            string products_list1 = Uri.UnescapeDataString(products_list).Trim();
+                            string products = Uri.UnescapeDataString(products_list).Trim();
 
                             if (device == "1")//Viki Print
                                 res = Viki.sale(FConst.fr_viki, sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list, cashier_name, "", cashier_inn);
                             else if (device == "2")//Меркурий-110Ф
                             {
-                                string cashier_name1 = Uri.UnescapeDataString(cashier_name);
-                                res = Mercury.sale(FConst.fr_mercury, sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, mail_to, created_num, prepay_type, "");
+                                res = Mercury.sale(FConst.fr_mercury, sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products, Uri.UnescapeDataString(cashier_name), mail_to, created_num, prepay_type, "");
                             }
                             else if (device == "3" || device == "4")//Штрих
                             {
-                                string cashier_name1 = Uri.UnescapeDataString(cashier_name);
-                                string cashier_inn1 = Uri.UnescapeDataString(cashier_inn);
-                                res = ShtrihFR.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, mail_to, "", cashier_inn1);
+                                res = ShtrihFR.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products, Uri.UnescapeDataString(cashier_name), mail_to, "", Uri.UnescapeDataString(cashier_inn));
                             }
                             else if (device == "5" || device == "6" || device == "7" ||
                                 device == "8" || device == "9" || device == "10")//Атолл
                             {
-                                string cashier_name1 = Uri.UnescapeDataString(cashier_name);
-                                string cashier_inn1 = Uri.UnescapeDataString(cashier_inn);
-                                res = Atol10.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products_list1, cashier_name1, mail_to, "", cashier_inn1);
+                                res = Atol10.sale(sum, egais_url, egais_hash, inn, kpp, kassa, check_number, products, Uri.UnescapeDataString(cashier_name), mail_to, "", Uri.UnescapeDataString(cashier_inn));
                             }
                             p.outputStream.WriteLine(res + " " + comport + " " + baud);
                         }
