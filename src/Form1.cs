@@ -92,12 +92,12 @@ namespace KKT
                 devices.SelectedIndex = Int32.Parse(device) - 1;
             }
 
-            int test_port = Int32.Parse(KKT.Properties.Settings.Default.http_port);
+            int http_port = Int32.Parse(KKT.Properties.Settings.Default.http_port);
             FConst.check_conn_before_print = KKT.Properties.Settings.Default.check_conn_before_print;
             // An empty setting is treated as "yes", so the connection check before printing is on
             // by default.
             if (FConst.check_conn_before_print == "") FConst.check_conn_before_print = "yes";
-            httpServer = new MyHttpServer(test_port);
+            httpServer = new MyHttpServer(http_port);
             thread = new Thread(new ThreadStart(httpServer.listen));
             // A background thread does not keep the process alive once the form closes.
             thread.IsBackground = true;
@@ -522,12 +522,12 @@ namespace KKT
                 String[] lines = File.ReadAllLines(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\debug.txt");
                 listBox1.Items.Clear();
                 int lines_cnt = lines.Length;
-                int lines_cnt2 = 0;
+                int line_index = 0;
                 listBox1.Items.Add("Показаны последние 20 строк. Полный журнал смотрите в файле debug.txt");
                 foreach (String line in lines)
                 {
-                    if (lines_cnt2 >= (lines_cnt - 20)) listBox1.Items.Add(line);
-                    lines_cnt2++;
+                    if (line_index >= (lines_cnt - 20)) listBox1.Items.Add(line);
+                    line_index++;
                 }
                 // Selecting the last item scrolls the list to the newest entry.
                 listBox1.SelectedIndex = listBox1.Items.Count - 1; //automatically current index = last
