@@ -321,12 +321,6 @@ namespace KKT
                 }
             }
 
-            string request = "";
-            foreach (byte in_byte in w)
-            {
-                char cc = (char)in_byte;
-                request += cc.ToString();
-            }
             FConst.log(s);
             //2|PIRI.|30|3|28|1|28|Admin|28|1|28|3
             len = 0;
@@ -446,12 +440,6 @@ namespace KKT
                             break;
                         }
                     }
-                    request = "";
-                    for (int i = 0; i < len; i++)
-                    {
-                        char cc = (char)w[i];
-                        request += cc.ToString();
-                    }
                     FConst.log(s);
                     NumPart++;
                     item_number++;
@@ -519,12 +507,6 @@ namespace KKT
                         break;
                     }
                 }
-                request = "";
-                for (int i = 0; i < len; i++)
-                {
-                    char cc = (char)bw[i];
-                    request += cc.ToString();
-                }
                 FConst.log(s);
                 NumPart++;
             }
@@ -562,12 +544,6 @@ namespace KKT
                 {
                     break;
                 }
-            }
-            request = "";
-            foreach (char in_byte in s2)
-            {
-                char cc = (char)in_byte;
-                request += cc.ToString();
             }
             FConst.log(s);
 
@@ -609,12 +585,6 @@ namespace KKT
                     break;
                 }
             }
-            request = "";
-            foreach (char in_byte in s3)
-            {
-                char cc = (char)in_byte;
-                request += cc.ToString();
-            }
             FConst.log(s);
 
             string s4 = "";
@@ -650,12 +620,6 @@ namespace KKT
                 {
                     break;
                 }
-            }
-            request = "";
-            foreach (char in_byte in s4)
-            {
-                char cc = (char)in_byte;
-                request += cc.ToString();
             }
             FConst.log(s);
 
@@ -732,12 +696,6 @@ namespace KKT
                         }
                     }
 
-                    request = "";
-                    foreach (char in_byte in w1)
-                    {
-                        char cc = (char)in_byte;
-                        request += cc.ToString();
-                    }
                     FConst.log(s);
 
                     // Fixed 500 slots: 16 header characters, the link, 0x1C, ETX and two checksum
@@ -796,12 +754,6 @@ namespace KKT
                         }
                     }
 
-                    request = "";
-                    foreach (char in_byte in w2)
-                    {
-                        char cc = (char)in_byte;
-                        request += cc.ToString();
-                    }
                     FConst.log(s);
 
                     // Two bare line feeds, sent unframed between the "41" frame and the text
@@ -863,12 +815,6 @@ namespace KKT
                             }
                         }
 
-                        request = "";
-                        foreach (char in_byte in w3)
-                        {
-                            char cc = (char)in_byte;
-                            request += cc.ToString();
-                        }
                         FConst.log(s);
                     }
 
@@ -921,12 +867,6 @@ namespace KKT
                             }
                         }
 
-                        request = "";
-                        foreach (char in_byte in w3)
-                        {
-                            char cc = (char)in_byte;
-                            request += cc.ToString();
-                        }
                         FConst.log(s);
                     }
 
@@ -983,12 +923,6 @@ namespace KKT
                             }
                         }
 
-                        request = "";
-                        foreach (char in_byte in w3)
-                        {
-                            char cc = (char)in_byte;
-                            request += cc.ToString();
-                        }
                         FConst.log(s);
                     }
 
@@ -1045,12 +979,6 @@ namespace KKT
                             }
                         }
 
-                        request = "";
-                        foreach (char in_byte in w3)
-                        {
-                            char cc = (char)in_byte;
-                            request += cc.ToString();
-                        }
                         FConst.log(s);
                     }
 
@@ -1089,12 +1017,6 @@ namespace KKT
                         {
                             break;
                         }
-                    }
-                    request = "";
-                    foreach (char in_byte in s4)
-                    {
-                        char cc = (char)in_byte;
-                        request += cc.ToString();
                     }
                     FConst.log(s);
                 }
