@@ -1265,7 +1265,7 @@ namespace KKT
             string status1 = "";
             string status2 = "";
             string status3 = "";
-            int cnt_partka = 1;
+            int field_number = 1;
             while (true)
             {
                 port.Read(rchar, 0, 1);
@@ -1283,13 +1283,13 @@ namespace KKT
                         // Each 0x1C moves to the next field. Only the first three fields are kept.
                         if (rchar[0] == 0x1C)
                         {
-                            cnt_partka++;
+                            field_number++;
                         }
                         else
                         {
-                            if (cnt_partka == 1) status1 += rchar[0].ToString();
-                            if (cnt_partka == 2) status2 += rchar[0].ToString();
-                            if (cnt_partka == 3) status3 += rchar[0].ToString();
+                            if (field_number == 1) status1 += rchar[0].ToString();
+                            if (field_number == 2) status2 += rchar[0].ToString();
+                            if (field_number == 3) status3 += rchar[0].ToString();
                         }
                     }
                     // s is a readable dump of the reply: characters above space as-is, others as
