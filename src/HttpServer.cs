@@ -61,7 +61,7 @@ namespace KKT
                 if (listener != null)
                     listener.Stop();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
