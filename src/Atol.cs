@@ -130,8 +130,9 @@ namespace KKT
         }
 
         /// <summary>
-        /// Prints a cash-only sale. isreturn is never used, so every receipt here is CheckType 1. The e-mail attribute is written before SetMode, the cashier
-        /// attributes after it and before OpenCheck.
+        /// Prints a cash-only sale. isreturn is never used, so every receipt here is CheckType 1.
+        /// The e-mail attribute is written before SetMode, the cashier attributes after it and
+        /// before OpenCheck.
         /// </summary>
         public static string sale(FprnM8 ffr, String ssum, string egais_url, string egais_hash, string inn = "", string kpp = "", string kassa = "", string check_number = "", string products_list = "", string cashier = "", string email = "", string isreturn = "", string cashier_inn = "", string shift_number = "")
         {
