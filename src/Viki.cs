@@ -372,8 +372,8 @@ namespace KKT
                     w[cnt] = (byte)28;
                     cnt++;
                     int length = quantity.Length;
-                    // Writes the quantity character by character as ASCII, the decimal point of a weighed
-                    // quantity included, as the price below.
+                    // Writes the quantity character by character as ASCII, the decimal point of a
+                    // weighed quantity included, as the price below.
                     for (int i = 0; i < length; i++)
                     {
                         w[cnt] = (byte)quantity[i];
